@@ -1,5 +1,4 @@
 using DSkin.Forms;
-using ScanAPP.Download;
 using Melvenor.ScanApp.Data;
 using Melvenor.ScanApp.Ex;
 using Melvenor.ScanApp.Ex.Global;
@@ -7,9 +6,12 @@ using Melvenor.ScanApp.Ex.Image;
 using Melvenor.ScanApp.Ex.SM;
 using Melvenor.ScanApp.Modle;
 using System;
+using System.Collections.Specialized;
+using System.Configuration;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net.Mail;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using SM = Melvenor.ScanApp.Ex.SM;
@@ -18,6 +20,30 @@ namespace Melvenor.ScanApp
 {
     public partial class Main : DSkinForm
     {
+        private FormConfig formConfig;
+        private BaseConfig baseConfig = new BaseConfig();
+        private AdvConfig advConfig;
+        private ScanCommon scan;
+        private Bitmap image_Source;
+        private double imageZoom = 1.0;
+        private bool IsSP, isChange, isOutputFolder, isSM, msgfilterM, isDataTransferEnd, isChanegDPI, isUserSetRange;
+        private bool bCancelled, bImageProess, isInsertToOnePdf, isFirstTimeInsertToOnePdf = true;
+        private short zoom_Data, picDpi;
+        private Size szPix;
+        private int nScanPage, iTimeOutCount, picMode;
+        private int waitTime_300dpi = 300, waitTime_600dpi = 600;
+
+        public Main()
+        {
+            this.InitializeComponent();
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            this.formConfig = new FormConfig { ImageDetail = settings["ImageDetail"], ImageFolder = settings["ImageFolder"], Mail = settings["Mail"] };
+            this.advConfig = new AdvConfig { GAMMA = float.Parse(settings["GAMMA"], System.Globalization.CultureInfo.InvariantCulture), FZ = int.Parse(settings["FZ"]), DBD = int.Parse(settings["DBD"]), LD = int.Parse(settings["LD"]), ColorChange = int.Parse(settings["ColorChange"]), SD = int.Parse(settings["SD"]) };
+            foreach (ComboBox box in new ComboBox[] { this.dSkinComboBox_smms, this.dSkinComboBox_smqy, this.dSkinComboBox_scms, this.dSkinComboBox_qww, this.dSkinComboBox_xz, this.dSkinComboBox_gs })
+                box.SelectedIndex = 0;
+            this.dSkinComboBox_fblv.SelectedIndex = 3;
+        }
+
         private void toolStripButton_r90_Click(object sender, EventArgs e)
         {
      LogHelper.Init().WriterLog("toolStripButton_r90_Click,start");
@@ -180,8 +206,8 @@ this.isSM = false;
        this.toolStripLabel_imageInfo.Text = "";
         this.toolStripLabel_imageZoom.Text = "";
   this.toolStripLabel_workState.Text = Language.Previewing;
-            // The message filter flag is set only once. isDataTransferEnd is reset only when the
-            // flag is first turned on, not on every run.
+            // msgfilterM is set when a run starts and cleared by EndingScan, so isDataTransferEnd is
+            // reset at the start of every run.
             if (!msgfilterM)
    {
      msgfilterM = true;
@@ -303,15 +329,13 @@ case 7:
   FZ = SM.FBLV.FBLV_300;
        break;
    }
-            // Both listed choices leave flag false, so flag is false whenever a combo index is
-            // selected.
             switch (this.dSkinComboBox_qww.SelectedIndex)
     {
             case 0:
    flag = false;
   break;
     case 1:
-   flag = false;
+   flag = true;
   break;
   }
   // The progress worker starts before the scan task, so the timeout count begins from this point.
@@ -698,7 +722,7 @@ case 3:
        flag = false;
    break;
   case 1:
- flag = false;
+ flag = true;
        break;
   }
                 this.nScanPage = 0;
@@ -736,6 +760,148 @@ case 3:
     }
        LogHelper.Init().WriterLog("toolStripButton_scan_Click,end");
             }
+        }
+
+        private void scan_PassDataBetweenForm(object sender, PassDataEventArgs e)
+        {
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new ScanCommon.PassDataBetweenFormHandler(this.scan_PassDataBetweenForm), sender, e);
+                return;
+            }
+            switch (e.Message)
+            {
+                case "process":
+                    this.bImageProess = true;
+                    return;
+                case "image":
+                    this.bImageProess = false;
+                    this.nScanPage++;
+                    this.ImageSourceDispose();
+                    this.image_Source = e.Image;
+                    this.pictureBox1.Image = e.Image;
+                    this.SetMaxZoom();
+                    this.toolStripLabel_imageInfo.Text = e.Image.Width + " x " + e.Image.Height;
+                    this.toolStripLabel_imageZoom.Text = (int)(this.imageZoom * 100) + "%";
+                    this.tProgressBar1.Value = this.GetProgressRandomValue(90);
+                    return;
+                case "xferend":
+                    this.isDataTransferEnd = true;
+                    return;
+            }
+            this.EndingScan();
+            this.StopProgressBar();
+            this.dSkinPanel6.Visible = false;
+            this.SetTrueBtn(true);
+            this.SetTrueScanBtn();
+            if (e.Message == "end")
+            {
+                this.toolStripLabel_workState.Text = string.Format(Language.Done, this.nScanPage);
+                if (!this.isOutputFolder && ImageHelper.savedFiles.Count > 0)
+                    this.SendMail();
+                return;
+            }
+            string text = e.Message == "timeout" ? Language.TimeOut : e.Message;
+            this.toolStripLabel_workState.Text = text;
+            MessageBox.Show(text, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        }
+
+        private void SendMail()
+        {
+            try
+            {
+                using (MailMessage mail = new MailMessage())
+                using (SmtpClient smtp = new SmtpClient())
+                {
+                    mail.To.Add(this.formConfig.Mail);
+                    mail.Subject = "Scan";
+                    mail.Body = string.Format(Language.Done, this.nScanPage);
+                    foreach (string file in ImageHelper.savedFiles)
+                        mail.Attachments.Add(new Attachment(file));
+                    smtp.Send(mail);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Init().WriterLog(ex.ToString());
+                MessageBox.Show(Language.MailFailed + ex.Message, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+        }
+
+        private void EndingScan()
+        {
+            if (this.scan != null)
+                this.scan.EndScan();
+            msgfilterM = false;
+            this.isInsertToOnePdf = false;
+        }
+
+        /// <summary>Fits the picture into the panel, centred, as the rotate handlers do.</summary>
+        private void SetMaxZoom()
+        {
+            if (this.image_Source == null)
+                return;
+            Size panel = this.dSkinPanel_Center_right.Size;
+            this.imageZoom = panel.Height * this.image_Source.Width > panel.Width * this.image_Source.Height ? (double)(panel.Width - 20) / this.image_Source.Width : (double)panel.Height / this.image_Source.Height;
+            this.pictureBox1.SizeMode = PictureBoxSizeMode.StretchImage;
+            this.pictureBox1.Size = new Size(Convert.ToInt32(this.image_Source.Width * this.imageZoom), Convert.ToInt32(this.image_Source.Height * this.imageZoom));
+            this.pictureBox1.Margin = new Padding((panel.Width - this.pictureBox1.Width) / 2, 0, 0, 0);
+        }
+
+        private void ImageSourceDispose()
+        {
+            if (this.image_Source != null)
+                this.image_Source.Dispose();
+            this.image_Source = null;
+        }
+
+        private void ClearPictureBox()
+        {
+            this.ImageSourceDispose();
+            this.pictureBox1.Image = null;
+        }
+
+        /// <summary>This window has no selection tool yet, so there is no selection to clear.</summary>
+        private void ClearRange()
+        {
+        }
+
+        private void MakeTempDir()
+        {
+            Directory.CreateDirectory(StaticData.TempFolder);
+        }
+
+        private void ShowLoading()
+        {
+            this.tProgressBar1.Value = 0;
+            this.dSkinPanel6.Visible = true;
+        }
+
+        private void SetFalseBtn()
+        {
+            this.toolStripButton_preview.Enabled = false;
+            this.toolStripButton_l90.Enabled = false;
+            this.toolStripButton_r90.Enabled = false;
+        }
+
+        private void SetFalseScanBtn(bool isScan)
+        {
+            this.toolStripButton_scan.Enabled = false;
+            if (isScan)
+                this.dSkinChk_onePdf.Enabled = false;
+        }
+
+        private void SetTrueBtn(bool withRotate)
+        {
+            this.toolStripButton_preview.Enabled = true;
+            this.toolStripButton_scan.Enabled = true;
+            this.toolStripButton_l90.Enabled = withRotate;
+            this.toolStripButton_r90.Enabled = withRotate;
+        }
+
+        private void SetTrueScanBtn()
+        {
+            this.dSkinChk_onePdf.Enabled = true;
         }
     }
 }
