@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Twain
@@ -25,7 +26,7 @@ namespace Twain
         };
         private readonly IntPtr window;
         private Queue<string> sheets;
-        private volatile bool ready;
+        private int ready;
 
         public short PixelType, Resolution, SupportedSize, XferCount;
         public SizeF Frame;
@@ -56,16 +57,13 @@ namespace Twain
         public void Enable()
         {
             this.sheets = new Queue<string>(this.XferCount > 0 ? this.Sheets().Take(this.XferCount) : this.Sheets());
-            this.ready = true;
+            this.ready = 1;
             Control.FromHandle(this.window).BeginInvoke(new MethodInvoker(() => { }));
         }
 
         public TwainMessage ProcessEvent(ref Message m)
         {
-            if (!this.ready)
-                return TwainMessage.None;
-            this.ready = false;
-            return TwainMessage.XferReady;
+            return Interlocked.Exchange(ref this.ready, 0) == 1 ? TwainMessage.XferReady : TwainMessage.None;
         }
 
         public Bitmap Transfer(out int pending)
@@ -98,7 +96,7 @@ namespace Twain
 
         public void Disable()
         {
-            this.ready = false;
+            this.ready = 0;
         }
 
         public void Close()

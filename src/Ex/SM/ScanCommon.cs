@@ -62,10 +62,10 @@ namespace Melvenor.ScanApp.Ex.SM
 
         public bool PreFilterMessage(ref Message m)
         {
-            if (this.source.ProcessEvent(ref m) != TwainMessage.XferReady)
-                return false;
-            Task.Run(new Action(this.TransferPages));
-            return true;
+            // The source answers whichever message comes next; that message still goes to its window.
+            if (this.source.ProcessEvent(ref m) == TwainMessage.XferReady)
+                Task.Run(new Action(this.TransferPages));
+            return false;
         }
 
         private void TransferPages()
