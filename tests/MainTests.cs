@@ -124,7 +124,12 @@ public class MainTests : IDisposable
         this.Select("dSkinComboBox_smms", 2);
         this.Select("dSkinComboBox_gs", 2);
         Assert.Equal(string.Format(Language.Done, 3), this.Run("toolStripButton_scan"));
-        Assert.All(this.Saved("*.pdf"), pdf => Assert.Equal(1, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).PageCount));
+        Assert.All(this.Saved("*.pdf"), pdf =>
+        {
+            PdfSharp.Pdf.PdfDocument document = PdfReader.Open(pdf, PdfDocumentOpenMode.Import);
+            Assert.Equal(1, document.PageCount);
+            Assert.Equal(8.27, document.Pages[0].Width.Inch, 1);
+        });
         Assert.Equal(3, this.Saved("*.pdf").Length);
         this.Select("dSkinComboBox_smms", 1);
         this.Select("dSkinComboBox_gs", 0);

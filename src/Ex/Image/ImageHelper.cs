@@ -85,7 +85,7 @@ namespace Melvenor.ScanApp.Ex.Image
             if (data.Format == 2)
                 AddPdfPage(file, page, false);
             else if (data.Format == 0)
-                SaveJpeg(file, page, data.OutDpi);
+                File.WriteAllBytes(file, Jpeg(page));
             else
                 page.Save(file, formats[data.Format]);
             savedFiles.Add(file);
@@ -113,29 +113,29 @@ namespace Melvenor.ScanApp.Ex.Image
             }
         }
 
-        /// <summary>Saves a JPEG whose JFIF header carries the dpi, which Mono's encoder leaves out.</summary>
-        private static void SaveJpeg(string file, Bitmap page, int dpi)
+        /// <summary>The page as a JPEG whose JFIF header carries its dpi, which Mono's encoder leaves out.</summary>
+        private static byte[] Jpeg(Bitmap page)
         {
             using (MemoryStream stream = new MemoryStream())
             {
                 page.Save(stream, ImageFormat.Jpeg);
                 byte[] jpeg = stream.ToArray();
+                int dpi = (int)page.HorizontalResolution;
                 if (jpeg[6] == 'J' && jpeg[7] == 'F')
                 {
                     jpeg[13] = 1;
                     jpeg[14] = jpeg[16] = (byte)(dpi >> 8);
                     jpeg[15] = jpeg[17] = (byte)dpi;
                 }
-                File.WriteAllBytes(file, jpeg);
+                return jpeg;
             }
         }
 
         private static void AddPdfPage(string file, Bitmap page, bool append)
         {
             using (PdfDocument document = append ? PdfReader.Open(file, PdfDocumentOpenMode.Modify) : new PdfDocument())
-            using (MemoryStream stream = new MemoryStream())
+            using (MemoryStream stream = new MemoryStream(Jpeg(page)))
             {
-                page.Save(stream, ImageFormat.Jpeg);
                 using (XImage image = XImage.FromStream(stream))
                 {
                     PdfPage pdfPage = document.AddPage();
