@@ -16,7 +16,7 @@ namespace Melvenor.ScanApp
 
         public void UpdateAppConfig(string key, string newValue)
         {
-            Configuration config = ConfigurationManager.OpenExeConfiguration(Path.GetFileName(Application.ExecutablePath));
+            Configuration config = ConfigurationManager.OpenExeConfiguration(Application.ExecutablePath);
             if (config.AppSettings.Settings[key].Value != newValue)//与原来不一样才操作
             {
                 config.AppSettings.Settings[key].Value = newValue;//写你要修改的值
