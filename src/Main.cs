@@ -64,19 +64,18 @@ namespace Melvenor.ScanApp
   // need at full panel width. Example: a 400x600 panel and a 1000x2000 image need 800 px of
   // height, which is more than 600, so the zoom is 600/2000 = 0.3. If the panel is taller than
   // needed, fit by width minus 20 px instead.
-  if ((double)this.dSkinPanel_Center_right.Size.Height > (double)this.dSkinPanel_Center_right.Size.Width / ((double)this.image_Source.Width * 1.0 / (double)this.image_Source.Height))
-     this.imageZoom = (double)(this.dSkinPanel_Center_right.Size.Width - 20) * 1.0 / (double)this.image_Source.Width;
+  if (this.dSkinPanel_Center_right.Size.Height > this.dSkinPanel_Center_right.Size.Width / ((double)this.image_Source.Width / this.image_Source.Height))
+     this.imageZoom = (double)(this.dSkinPanel_Center_right.Size.Width - 20) / this.image_Source.Width;
    else
-     this.imageZoom = (double)this.dSkinPanel_Center_right.Size.Height * 1.0 / (double)this.image_Source.Height;
+     this.imageZoom = (double)this.dSkinPanel_Center_right.Size.Height / this.image_Source.Height;
     }
            // When IsSP is false, the zoom from before the rotation is kept, so width and height
            // swap at the same scale.
-           this.pictureBox1.Height = Convert.ToInt32((double)this.image_Source.Height * this.imageZoom);
-        this.pictureBox1.Width = Convert.ToInt32((double)this.image_Source.Width * this.imageZoom);
+           this.pictureBox1.Height = Convert.ToInt32(this.image_Source.Height * this.imageZoom);
+        this.pictureBox1.Width = Convert.ToInt32(this.image_Source.Width * this.imageZoom);
         // Half of the spare width goes into the left margin to centre the picture. If the picture
         // is wider than the panel, the margin goes negative.
-        int num = this.dSkinPanel_Center_right.Width - this.pictureBox1.Width;
-           this.pictureBox1.Margin = new Padding(num / 2, 0, 0, 0);
+           this.pictureBox1.Margin = new Padding((this.dSkinPanel_Center_right.Width - this.pictureBox1.Width) / 2, 0, 0, 0);
        // The rotated image no longer matches any selection, so the selection is cleared and the
        // image is marked as changed.
        this.ClearRange();
@@ -85,12 +84,12 @@ namespace Melvenor.ScanApp
             catch (ArgumentException ex)
             {
            LogHelper.Init().WriterLog(ex.ToString());
-        int num = (int) MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+        MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
      }
      catch (Exception ex)
             {
     LogHelper.Init().WriterLog(ex.ToString());
-          int num = (int) MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+          MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
     }
  LogHelper.Init().WriterLog("toolStripButton_r90_Click,end");
         }
@@ -112,27 +111,26 @@ namespace Melvenor.ScanApp
    this.pictureBox1.SizeMode = PictureBoxSizeMode.StretchImage;
                 if (this.IsSP)
     {
- if ((double) this.dSkinPanel_Center_right.Size.Height > (double) this.dSkinPanel_Center_right.Size.Width / ((double) this.image_Source.Width * 1.0 / (double) this.image_Source.Height))
-   this.imageZoom = (double) (this.dSkinPanel_Center_right.Size.Width - 20) * 1.0 / (double) this.image_Source.Width;
+ if (this.dSkinPanel_Center_right.Size.Height > this.dSkinPanel_Center_right.Size.Width / ((double)this.image_Source.Width / this.image_Source.Height))
+   this.imageZoom = (double)(this.dSkinPanel_Center_right.Size.Width - 20) / this.image_Source.Width;
     else
-    this.imageZoom = (double) this.dSkinPanel_Center_right.Size.Height * 1.0 / (double) this.image_Source.Height;
+    this.imageZoom = (double)this.dSkinPanel_Center_right.Size.Height / this.image_Source.Height;
  }
-              this.pictureBox1.Height = Convert.ToInt32((double)this.image_Source.Height * this.imageZoom);
-    this.pictureBox1.Width = Convert.ToInt32((double)this.image_Source.Width * this.imageZoom);
-           int num = this.dSkinPanel_Center_right.Width - this.pictureBox1.Width;
-      this.pictureBox1.Margin = new Padding(num / 2, 0, 0, 0);
+              this.pictureBox1.Height = Convert.ToInt32(this.image_Source.Height * this.imageZoom);
+    this.pictureBox1.Width = Convert.ToInt32(this.image_Source.Width * this.imageZoom);
+      this.pictureBox1.Margin = new Padding((this.dSkinPanel_Center_right.Width - this.pictureBox1.Width) / 2, 0, 0, 0);
       this.ClearRange();
                 this.isChange = true;
             }
     catch (ArgumentException ex)
             {
       LogHelper.Init().WriterLog(ex.ToString());
-         int num = (int) MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+         MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
      }
             catch (Exception ex)
             {
   LogHelper.Init().WriterLog(ex.ToString());
-         int num = (int) MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+         MessageBox.Show(ex.ToString(), Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
           LogHelper.Init().WriterLog("toolStripButton_l90_Click,end");
         }
@@ -155,15 +153,15 @@ namespace Melvenor.ScanApp
     switch (this.dSkinComboBox_smms.SelectedIndex)
       {
      case 0:
-     RD = (short) 1;
+     RD = 1;
          ssource = SM.SSource.SS_FLATBED;
    break;
       case 1:
-        RD = (short) -1;
+        RD = -1;
               ssource = SM.SSource.SS_ADF_SIMPLEX;
    break;
    case 2:
-  RD = (short) -1;
+  RD = -1;
             ssource = SM.SSource.SS_ADF_DUPLEX;
           break;
       }
@@ -171,7 +169,7 @@ namespace Melvenor.ScanApp
    // enabled.
    if (SM.SSource.SS_FLATBED != ssource)
   {
-     int num1 = (int) MessageBox.Show(Language.HintMsg16, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+     MessageBox.Show(Language.HintMsg16, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
      return;
      }
   else
@@ -180,18 +178,18 @@ namespace Melvenor.ScanApp
         // Index 8 is the custom size. Width must be 1–8.5 and height 1–11.7, in the same units
         // that are later multiplied by DPI. Text that does not parse stops the preview with no
         // state changed.
-        if ((int) this.dSkinComboBox_smqy.SelectedIndex == 8)
+        if (this.dSkinComboBox_smqy.SelectedIndex == 8)
     {
    float result1 = 0.0f;
   float result2 = 0.0f;
   if (!float.TryParse(this.dSkinTextBox_x.Text, out result1) || !float.TryParse(this.dSkinTextBox_y.Text, out result2))
     {
-       int num2 = (int) MessageBox.Show(Language.HintMsg18, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+       MessageBox.Show(Language.HintMsg18, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
          return;
            }
-        if ((double) result1 < 1.0 || (double) result1 > 8.5 || ((double) result2 < 1.0 || (double) result2 > 11.7))
+        if (result1 < 1.0 || result1 > 8.5 || (result2 < 1.0 || result2 > 11.7))
   {
-     int num2 = (int) MessageBox.Show(Language.HintMsg19, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+     MessageBox.Show(Language.HintMsg19, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
        return;
              }
   this.baseConfig.CX = result1;
@@ -236,12 +234,12 @@ this.isSM = false;
     {
     case 0:
         this.isChanegDPI = true;
-           this.zoom_Data = (short) -2;
+           this.zoom_Data = -2;
         DPI = SM.FBLV.FBLV_150;
     break;
      case 1:
        this.isChanegDPI = true;
-         this.zoom_Data = (short) -3;
+         this.zoom_Data = -3;
      DPI = SM.FBLV.FBLV_300;
          break;
    case 2:
@@ -255,7 +253,7 @@ this.isSM = false;
   break;
    case 5:
    this.isChanegDPI = true;
-         this.zoom_Data = (short) 2;
+         this.zoom_Data = 2;
        DPI = SM.FBLV.FBLV_600;
         break;
   default:
@@ -296,8 +294,8 @@ case 7:
       PS = SM.PageRange.PageRange_NONE;
        // Custom size in pixels is size × scan DPI, rounded. Example: 8.5 × 300 + 0.5 gives 2550.
        // The scan DPI is used, not FZ, so for index 0 a 2-inch width gives 300 px.
-       this.szPix.Width = (int) ((double) this.baseConfig.CX * (double) DPI + 0.5);
-   this.szPix.Height = (int) ((double) this.baseConfig.CY * (double) DPI + 0.5);
+       this.szPix.Width = (int) ((double) this.baseConfig.CX * DPI + 0.5);
+   this.szPix.Height = (int) ((double) this.baseConfig.CY * DPI + 0.5);
     break;
    default:
    PS = SM.PageRange.PageRange_A4;
@@ -341,12 +339,12 @@ case 7:
   // The progress worker starts before the scan task, so the timeout count begins from this point.
   this.nScanPage = 0;
         this.bkWorker.RunWorkerAsync();
-  LogHelper.Init().WriterLog(string.Format("startpreview color:{0}, dpi:{1},size:{2}({3},{4}), rotate:{5}, format:{6}, dosharp:{7}", (object) DC, (object) FZ, (object) PS, (object) this.szPix.Width, (object) this.szPix.Height, (object) this.dSkinComboBox_xz.SelectedIndex, (object) this.dSkinComboBox_gs.SelectedIndex, (object) this.dSkinComboBox_qww.SelectedIndex));
-         LogHelper.Init().WriterLog(string.Format("adv GAMMA:{0}, FZ:{1},DBD:{2}, LD:{3}, ColorChange:{4}, SD:{5}", (object) this.advConfig.GAMMA, (object) this.advConfig.FZ, (object) this.advConfig.DBD, (object) this.advConfig.LD, (object) this.advConfig.ColorChange, (object) this.advConfig.SD));
+  LogHelper.Init().WriterLog(string.Format("startpreview color:{0}, dpi:{1},size:{2}({3},{4}), rotate:{5}, format:{6}, dosharp:{7}", DC, FZ, PS, this.szPix.Width, this.szPix.Height, this.dSkinComboBox_xz.SelectedIndex, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_qww.SelectedIndex));
+         LogHelper.Init().WriterLog(string.Format("adv GAMMA:{0}, FZ:{1},DBD:{2}, LD:{3}, ColorChange:{4}, SD:{5}", this.advConfig.GAMMA, this.advConfig.FZ, this.advConfig.DBD, this.advConfig.LD, this.advConfig.ColorChange, this.advConfig.SD));
               // Black-and-white is requested from the scanner as grey. The chosen mode still
               // reaches ScanData through the scms index. Preview passes false for both one-PDF
               // arguments.
-              ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gay : DC, DPI, PS, (short) 0, RD, this.isUserSetRange, this.szPix, this.isChanegDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, (int) this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, flag, false, false);
+              ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gay : DC, DPI, PS, 0, RD, this.isUserSetRange, this.szPix, this.isChanegDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, flag, false, false);
         scanData.SetConfig(this.advConfig.GAMMA, this.advConfig.FZ, this.advConfig.DBD, this.advConfig.LD, this.advConfig.ColorChange, this.advConfig.SD);
         // Sharpening is applied only in colour mode. Grey and black-and-white always turn it off.
         if (this.dSkinComboBox_scms.SelectedIndex != 0)
@@ -361,10 +359,10 @@ case 7:
    this.bImageProess = false;
             // StartScan runs on a pool thread so the UI thread can keep pumping the messages the
             // filter watches. scanData is passed as the task state.
-            new System.Threading.Tasks.Task((Action<object>) (myState => {
+            new Task(myState => {
 LogHelper.Init().WriterLog("StartPrview,start");
  this.scan.StartScan((ScanData) myState);
-}), (object) scanData).Start();
+}, scanData).Start();
         }
    }
     catch (Exception ex)
@@ -407,7 +405,7 @@ LogHelper.Init().WriterLog("StartPrview,start");
 
         public void DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            e.Result = (object) this.ProcessProgress((object) this.bkWorker, e);
+            e.Result = this.ProcessProgress(this.bkWorker, e);
         }
 
         public void ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -418,7 +416,7 @@ LogHelper.Init().WriterLog("StartPrview,start");
             if (e.ProgressPercentage <= 70 && this.iTimeOutCount > 50 && (!this.bCancelled && !this.bImageProess))
             {
              this.bCancelled = true;
-    this.scan_PassDataBetweenForm((object) this, new PassDataEventArgs("timeout"));
+    this.scan_PassDataBetweenForm(this, new PassDataEventArgs("timeout"));
                 LogHelper.Init().WriterLog("timeOut");
             }
             this.tProgressBar1.Value = e.ProgressPercentage;
@@ -493,13 +491,13 @@ LogHelper.Init().WriterLog("StartPrview,start");
    LogHelper.Init().WriterLog("toolStripButton_scan_Click,start");
        // The feeder cannot be combined with resolution index 5 (1200 output), and format index 2
        // cannot either. Both are refused before any state changes.
-       if ((int) this.dSkinComboBox_smms.SelectedIndex != 0 && 5 == this.dSkinComboBox_fblv.SelectedIndex)
+       if (this.dSkinComboBox_smms.SelectedIndex != 0 && 5 == this.dSkinComboBox_fblv.SelectedIndex)
             {
-      int num = (int) MessageBox.Show(Language.HintMsg36, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+      MessageBox.Show(Language.HintMsg36, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
          }
-   else if ((int) this.dSkinComboBox_gs.SelectedIndex == 2 && 5 == this.dSkinComboBox_fblv.SelectedIndex)
+   else if (this.dSkinComboBox_gs.SelectedIndex == 2 && 5 == this.dSkinComboBox_fblv.SelectedIndex)
             {
-   int num = (int) MessageBox.Show(Language.HintMsg14, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+   MessageBox.Show(Language.HintMsg14, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
       }
   else
       {
@@ -508,15 +506,15 @@ LogHelper.Init().WriterLog("StartPrview,start");
            switch (this.dSkinComboBox_smms.SelectedIndex)
          {
           case 0:
-             RD = (short) 1;
+             RD = 1;
            ssource = SM.SSource.SS_FLATBED;
    break;
        case 1:
-              RD = (short) -1;
+              RD = -1;
         ssource = SM.SSource.SS_ADF_SIMPLEX;
  break;
      case 2:
-    RD = (short) -1;
+    RD = -1;
                         ssource = SM.SSource.SS_ADF_DUPLEX;
               break;
  }
@@ -550,18 +548,18 @@ LogHelper.Init().WriterLog("StartPrview,start");
                 try
      {
           this.isOutputFolder = this.formConfig.ImageDetail == "0";
-    if ((int) this.dSkinComboBox_smqy.SelectedIndex == 8)
+    if (this.dSkinComboBox_smqy.SelectedIndex == 8)
      {
   float result1 = 0.0f;
           float result2 = 0.0f;
      if (!float.TryParse(this.dSkinTextBox_x.Text, out result1) || !float.TryParse(this.dSkinTextBox_y.Text, out result2))
       {
-        int num = (int) MessageBox.Show(Language.HintMsg18, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        MessageBox.Show(Language.HintMsg18, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
            return;
   }
-                        if ((double) result1 < 1.0 || (double) result1 > 8.5 || ((double) result2 < 1.0 || (double) result2 > 11.7))
+                        if (result1 < 1.0 || result1 > 8.5 || (result2 < 1.0 || result2 > 11.7))
         {
-        int num = (int) MessageBox.Show(Language.HintMsg19, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        MessageBox.Show(Language.HintMsg19, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
           return;
        }
   this.baseConfig.CX = result1;
@@ -571,13 +569,13 @@ LogHelper.Init().WriterLog("StartPrview,start");
    // ImageDetail is not "0".
    if (string.IsNullOrEmpty(this.formConfig.ImageFolder))
     {
-      int num = (int) MessageBox.Show(Language.HintMsg20, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+      MessageBox.Show(Language.HintMsg20, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             return;
              }
    StaticData.ImageFolder = this.formConfig.ImageFolder;
     if (!this.isOutputFolder && string.IsNullOrEmpty(this.formConfig.Mail))
        {
-  int num = (int) MessageBox.Show(Language.HintMsg21, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+  MessageBox.Show(Language.HintMsg21, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         return;
        }
     this.SetFalseBtn();
@@ -622,13 +620,13 @@ LogHelper.Init().WriterLog("toolStripButton_scan_Click,msgfilter = true;");
            {
             case 0:
            this.isChanegDPI = true;
-     this.zoom_Data = (short) -2;
+     this.zoom_Data = -2;
    DPI = SM.FBLV.FBLV_150;
            this.picDpi = SM.FBLV.FBLV_75;
       break;
           case 1:
     this.isChanegDPI = true;
-this.zoom_Data = (short) -3;
+this.zoom_Data = -3;
     DPI = SM.FBLV.FBLV_300;
   this.picDpi = SM.FBLV.FBLV_100;
       break;
@@ -646,7 +644,7 @@ this.zoom_Data = (short) -3;
        break;
          case 5:
    this.isChanegDPI = true;
-       this.zoom_Data = (short) 2;
+       this.zoom_Data = 2;
    DPI = SM.FBLV.FBLV_600;
       this.picDpi = SM.FBLV.FBLV_1200;
   break;
@@ -685,8 +683,8 @@ case 3:
      case 8:
                 this.isUserSetRange = true;
  PS = SM.PageRange.PageRange_NONE;
-          this.szPix.Width = (int) ((double) this.baseConfig.CX * (double) DPI + 0.5);
-        this.szPix.Height = (int) ((double) this.baseConfig.CY * (double) DPI + 0.5);
+          this.szPix.Width = (int) ((double) this.baseConfig.CX * DPI + 0.5);
+        this.szPix.Height = (int) ((double) this.baseConfig.CY * DPI + 0.5);
    break;
   default:
     PS = SM.PageRange.PageRange_A4;
@@ -727,10 +725,10 @@ case 3:
   }
                 this.nScanPage = 0;
      this.bkWorker.RunWorkerAsync();
-      LogHelper.Init().WriterLog(string.Format("startscan color:{0}, dpi:{1},size:{2}({3},{4}), rotate:{5}, format:{6}, dosharp:{7}", (object) DC, (object) FZ, (object) PS, (object) this.szPix.Width, (object) this.szPix.Height, (object) this.dSkinComboBox_xz.SelectedIndex, (object) this.dSkinComboBox_gs.SelectedIndex, (object) this.dSkinComboBox_qww.SelectedIndex));
-                    LogHelper.Init().WriterLog(string.Format("adv GAMMA:{0}, FZ:{1}, DBD:{2}, LD:{3}, ColorChange:{4}, SD:{5}", (object) this.advConfig.GAMMA, (object) this.advConfig.FZ, (object) this.advConfig.DBD, (object) this.advConfig.LD, (object) this.advConfig.ColorChange, (object) this.advConfig.SD));
+      LogHelper.Init().WriterLog(string.Format("startscan color:{0}, dpi:{1},size:{2}({3},{4}), rotate:{5}, format:{6}, dosharp:{7}", DC, FZ, PS, this.szPix.Width, this.szPix.Height, this.dSkinComboBox_xz.SelectedIndex, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_qww.SelectedIndex));
+                    LogHelper.Init().WriterLog(string.Format("adv GAMMA:{0}, FZ:{1}, DBD:{2}, LD:{3}, ColorChange:{4}, SD:{5}", this.advConfig.GAMMA, this.advConfig.FZ, this.advConfig.DBD, this.advConfig.LD, this.advConfig.ColorChange, this.advConfig.SD));
            // Unlike preview, the one-PDF choice and the append decision are passed on here.
-           ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gay : DC, DPI, PS, (short) 0, RD, this.isUserSetRange, this.szPix, this.isChanegDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, (int) this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, flag, this.dSkinChk_onePdf.Checked, this.isInsertToOnePdf);
+           ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gay : DC, DPI, PS, 0, RD, this.isUserSetRange, this.szPix, this.isChanegDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, flag, this.dSkinChk_onePdf.Checked, this.isInsertToOnePdf);
               scanData.SetConfig(this.advConfig.GAMMA, this.advConfig.FZ, this.advConfig.DBD, this.advConfig.LD, this.advConfig.ColorChange, this.advConfig.SD);
         if (this.dSkinComboBox_scms.SelectedIndex != 0)
               scanData.DoSharp = false;
@@ -742,10 +740,10 @@ case 3:
      this.iTimeOutCount = 0;
     this.bCancelled = false;
       this.bImageProess = false;
-               new System.Threading.Tasks.Task((Action<object>) (myState => {
+               new Task(myState => {
   LogHelper.Init().WriterLog("StartScan,start");
         this.scan.StartScan((ScanData) myState);
-         }), (object) scanData).Start();
+         }, scanData).Start();
     }
      catch (Exception ex)
             {
