@@ -26,8 +26,8 @@ namespace Melvenor.ScanApp
         private ScanCommon scan;
         private Bitmap image_Source;
         private double imageZoom = 1.0;
-        private bool IsSP, isChange, isOutputFolder, isSM, msgfilterM, isDataTransferEnd, isChanegDPI, isUserSetRange;
-        private bool bCancelled, bImageProess, isInsertToOnePdf, isFirstTimeInsertToOnePdf = true;
+        private bool IsSP, isChange, isOutputFolder, isSM, msgfilterM, isDataTransferEnd, isChangeDPI, isUserSetRange;
+        private bool bCancelled, bImageProcess, isInsertToOnePdf, isFirstTimeInsertToOnePdf = true;
         private short zoom_Data, picDpi;
         private Size szPix;
         private int nScanPage, iTimeOutCount, picMode;
@@ -144,7 +144,7 @@ namespace Melvenor.ScanApp
      short DPI = 0;
      short PS = 0;
             int FZ = 0;
-            bool flag = false;
+            bool doSharp = false;
   short RD = 0;
        LogHelper.Init().WriterLog("toolStripButton_preview_Click,start");
             this.ClearPictureBox();
@@ -180,20 +180,20 @@ namespace Melvenor.ScanApp
         // state changed.
         if (this.dSkinComboBox_smqy.SelectedIndex == 8)
     {
-   float result1 = 0.0f;
-  float result2 = 0.0f;
-  if (!float.TryParse(this.dSkinTextBox_x.Text, out result1) || !float.TryParse(this.dSkinTextBox_y.Text, out result2))
+   float width = 0.0f;
+  float height = 0.0f;
+  if (!float.TryParse(this.dSkinTextBox_x.Text, out width) || !float.TryParse(this.dSkinTextBox_y.Text, out height))
     {
        MessageBox.Show(Language.HintMsg18, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
          return;
            }
-        if (result1 < 1.0 || result1 > 8.5 || (result2 < 1.0 || result2 > 11.7))
+        if (width < 1.0 || width > 8.5 || (height < 1.0 || height > 11.7))
   {
      MessageBox.Show(Language.HintMsg19, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
        return;
              }
-  this.baseConfig.CX = result1;
-     this.baseConfig.CY = result2;
+  this.baseConfig.CX = width;
+     this.baseConfig.CY = height;
      }
  this.IsSP = true;
       this.SetFalseBtn();
@@ -217,7 +217,7 @@ this.isSM = false;
        DC = SM.SC.SC_Color;
   break;
     case 1:
-    DC = SM.SC.SC_Gay;
+    DC = SM.SC.SC_Gray;
       break;
   case 2:
        DC = SM.SC.SC_Black;
@@ -226,19 +226,19 @@ this.isSM = false;
    DC = SM.SC.SC_Color;
     break;
      }
- this.isChanegDPI = false;
+ this.isChangeDPI = false;
          // Indexes 0, 1 and 5 scan at one DPI and rescale the result. zoom_Data is -2, -3 or +2,
          // and the pairs match the FZ table below: 150/2 = 75, 300/3 = 100, 600×2 = 1200. The
          // other indexes scan directly at the output DPI.
          switch (this.dSkinComboBox_fblv.SelectedIndex)
     {
     case 0:
-        this.isChanegDPI = true;
+        this.isChangeDPI = true;
            this.zoom_Data = -2;
         DPI = SM.FBLV.FBLV_150;
     break;
      case 1:
-       this.isChanegDPI = true;
+       this.isChangeDPI = true;
          this.zoom_Data = -3;
      DPI = SM.FBLV.FBLV_300;
          break;
@@ -252,7 +252,7 @@ this.isSM = false;
  DPI = SM.FBLV.FBLV_600;
   break;
    case 5:
-   this.isChanegDPI = true;
+   this.isChangeDPI = true;
          this.zoom_Data = 2;
        DPI = SM.FBLV.FBLV_600;
         break;
@@ -330,10 +330,10 @@ case 7:
             switch (this.dSkinComboBox_qww.SelectedIndex)
     {
             case 0:
-   flag = false;
+   doSharp = false;
   break;
     case 1:
-   flag = true;
+   doSharp = true;
   break;
   }
   // The progress worker starts before the scan task, so the timeout count begins from this point.
@@ -344,7 +344,7 @@ case 7:
               // Black-and-white is requested from the scanner as grey. The chosen mode still
               // reaches ScanData through the scms index. Preview passes false for both one-PDF
               // arguments.
-              ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gay : DC, DPI, PS, 0, RD, this.isUserSetRange, this.szPix, this.isChanegDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, flag, false, false);
+              ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gray : DC, DPI, PS, 0, RD, this.isUserSetRange, this.szPix, this.isChangeDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, doSharp, false, false);
         scanData.SetConfig(this.advConfig.GAMMA, this.advConfig.FZ, this.advConfig.DBD, this.advConfig.LD, this.advConfig.ColorChange, this.advConfig.SD);
         // Sharpening is applied only in colour mode. Grey and black-and-white always turn it off.
         if (this.dSkinComboBox_scms.SelectedIndex != 0)
@@ -353,10 +353,10 @@ case 7:
   this.scan.PassDataBetweenForm += new ScanCommon.PassDataBetweenFormHandler(this.scan_PassDataBetweenForm);
        this.scan.AddMessageFilter();
  // The timeout counters are reset before every run. ProgressChanged only times out while
- // bCancelled and bImageProess are false.
+ // bCancelled and bImageProcess are false.
  this.iTimeOutCount = 0;
    this.bCancelled = false;
-   this.bImageProess = false;
+   this.bImageProcess = false;
             // StartScan runs on a pool thread so the UI thread can keep pumping the messages the
             // filter watches. scanData is passed as the task state.
             new Task(myState => {
@@ -413,7 +413,7 @@ LogHelper.Init().WriterLog("StartPrview,start");
             // Each report counts as one tick. After more than 50 ticks with progress at or below
             // 70, a single "timeout" is raised, and bCancelled stops it from firing again.
             ++this.iTimeOutCount;
-            if (e.ProgressPercentage <= 70 && this.iTimeOutCount > 50 && (!this.bCancelled && !this.bImageProess))
+            if (e.ProgressPercentage <= 70 && this.iTimeOutCount > 50 && (!this.bCancelled && !this.bImageProcess))
             {
              this.bCancelled = true;
     this.scan_PassDataBetweenForm(this, new PassDataEventArgs("timeout"));
@@ -486,7 +486,7 @@ LogHelper.Init().WriterLog("StartPrview,start");
             short DPI = 0;
             short PS = 0;
    int FZ = 0;
- bool flag = false;
+ bool doSharp = false;
             short RD = 0;
    LogHelper.Init().WriterLog("toolStripButton_scan_Click,start");
        // The feeder cannot be combined with resolution index 5 (1200 output), and format index 2
@@ -550,20 +550,20 @@ LogHelper.Init().WriterLog("StartPrview,start");
           this.isOutputFolder = this.formConfig.ImageDetail == "0";
     if (this.dSkinComboBox_smqy.SelectedIndex == 8)
      {
-  float result1 = 0.0f;
-          float result2 = 0.0f;
-     if (!float.TryParse(this.dSkinTextBox_x.Text, out result1) || !float.TryParse(this.dSkinTextBox_y.Text, out result2))
+  float width = 0.0f;
+          float height = 0.0f;
+     if (!float.TryParse(this.dSkinTextBox_x.Text, out width) || !float.TryParse(this.dSkinTextBox_y.Text, out height))
       {
         MessageBox.Show(Language.HintMsg18, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
            return;
   }
-                        if (result1 < 1.0 || result1 > 8.5 || (result2 < 1.0 || result2 > 11.7))
+                        if (width < 1.0 || width > 8.5 || (height < 1.0 || height > 11.7))
         {
         MessageBox.Show(Language.HintMsg19, Language.Hint, MessageBoxButtons.OK, MessageBoxIcon.Hand);
           return;
        }
-  this.baseConfig.CX = result1;
-        this.baseConfig.CY = result2;
+  this.baseConfig.CX = width;
+        this.baseConfig.CY = height;
     }
    // An image folder is required even when sending by mail. A mail address is required only when
    // ImageDetail is not "0".
@@ -603,7 +603,7 @@ LogHelper.Init().WriterLog("toolStripButton_scan_Click,msgfilter = true;");
       this.picMode = 0;
       break;
         case 1:
-          DC = SM.SC.SC_Gay;
+          DC = SM.SC.SC_Gray;
   this.picMode = 1;
  break;
     case 2:
@@ -615,17 +615,17 @@ LogHelper.Init().WriterLog("toolStripButton_scan_Click,msgfilter = true;");
    this.picMode = 0;
  break;
        }
-   this.isChanegDPI = false;
+   this.isChangeDPI = false;
     switch (this.dSkinComboBox_fblv.SelectedIndex)
            {
             case 0:
-           this.isChanegDPI = true;
+           this.isChangeDPI = true;
      this.zoom_Data = -2;
    DPI = SM.FBLV.FBLV_150;
            this.picDpi = SM.FBLV.FBLV_75;
       break;
           case 1:
-    this.isChanegDPI = true;
+    this.isChangeDPI = true;
 this.zoom_Data = -3;
     DPI = SM.FBLV.FBLV_300;
   this.picDpi = SM.FBLV.FBLV_100;
@@ -643,7 +643,7 @@ this.zoom_Data = -3;
      this.picDpi = SM.FBLV.FBLV_600;
        break;
          case 5:
-   this.isChanegDPI = true;
+   this.isChangeDPI = true;
        this.zoom_Data = 2;
    DPI = SM.FBLV.FBLV_600;
       this.picDpi = SM.FBLV.FBLV_1200;
@@ -717,10 +717,10 @@ case 3:
       switch (this.dSkinComboBox_qww.SelectedIndex)
     {
  case 0:
-       flag = false;
+       doSharp = false;
    break;
   case 1:
- flag = true;
+ doSharp = true;
        break;
   }
                 this.nScanPage = 0;
@@ -728,7 +728,7 @@ case 3:
       LogHelper.Init().WriterLog(string.Format("startscan color:{0}, dpi:{1},size:{2}({3},{4}), rotate:{5}, format:{6}, dosharp:{7}", DC, FZ, PS, this.szPix.Width, this.szPix.Height, this.dSkinComboBox_xz.SelectedIndex, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_qww.SelectedIndex));
                     LogHelper.Init().WriterLog(string.Format("adv GAMMA:{0}, FZ:{1}, DBD:{2}, LD:{3}, ColorChange:{4}, SD:{5}", this.advConfig.GAMMA, this.advConfig.FZ, this.advConfig.DBD, this.advConfig.LD, this.advConfig.ColorChange, this.advConfig.SD));
            // Unlike preview, the one-PDF choice and the append decision are passed on here.
-           ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gay : DC, DPI, PS, 0, RD, this.isUserSetRange, this.szPix, this.isChanegDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, flag, this.dSkinChk_onePdf.Checked, this.isInsertToOnePdf);
+           ScanData scanData = new ScanData(ssource, DC == SM.SC.SC_Black ? SM.SC.SC_Gray : DC, DPI, PS, 0, RD, this.isUserSetRange, this.szPix, this.isChangeDPI, this.zoom_Data, this.dSkinComboBox_xz.SelectedIndex, FZ, this.dSkinComboBox_gs.SelectedIndex, this.dSkinComboBox_scms.SelectedIndex, !this.isSM, doSharp, this.dSkinChk_onePdf.Checked, this.isInsertToOnePdf);
               scanData.SetConfig(this.advConfig.GAMMA, this.advConfig.FZ, this.advConfig.DBD, this.advConfig.LD, this.advConfig.ColorChange, this.advConfig.SD);
         if (this.dSkinComboBox_scms.SelectedIndex != 0)
               scanData.DoSharp = false;
@@ -739,7 +739,7 @@ case 3:
     this.scan.AddMessageFilter();
      this.iTimeOutCount = 0;
     this.bCancelled = false;
-      this.bImageProess = false;
+      this.bImageProcess = false;
                new Task(myState => {
   LogHelper.Init().WriterLog("StartScan,start");
         this.scan.StartScan((ScanData) myState);
@@ -770,10 +770,10 @@ case 3:
             switch (e.Message)
             {
                 case "process":
-                    this.bImageProess = true;
+                    this.bImageProcess = true;
                     return;
                 case "image":
-                    this.bImageProess = false;
+                    this.bImageProcess = false;
                     this.nScanPage++;
                     this.ImageSourceDispose();
                     this.image_Source = e.Image;

@@ -11,7 +11,7 @@ namespace Melvenor.ScanApp.Ex.SM
     public static class SC
     {
         public const short SC_Black = 0;
-        public const short SC_Gay = 1;
+        public const short SC_Gray = 1;
         public const short SC_Color = 2;
     }
 
